@@ -287,6 +287,13 @@ namespace FractalfFlameGenerator
             }
 
             GetValues();
+
+            for (int i =0; i<_width*_height; i++)
+            {
+                bitmapMem[i * 4] = (byte)bMem[i];
+                bitmapMem[i * 4 + 1] = (byte)gMem[i];
+                bitmapMem[i * 4 + 2] = (byte)rMem[i];
+            }
         }
 
         public void SetVariationColor(int i,int r,int g,int b)
@@ -415,13 +422,6 @@ namespace FractalfFlameGenerator
         private void PixMem2Bitmap()
         {
             
-
-            for (int i =0; i<_width*_height; i++)
-            {
-                bitmapMem[i * 4] = (byte)rMem[i];
-                bitmapMem[i * 4 + 1] = (byte)gMem[i];
-                bitmapMem[i * 4 + 2] = (byte)bMem[i];
-            }
 
             AdjustAlpha();
             

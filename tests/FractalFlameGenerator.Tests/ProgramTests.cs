@@ -76,5 +76,24 @@ namespace FractalfFlameGenerator
             Assert.True(drawn > 100, drawn + " pixels drawn");
         }
 
+        [Fact]
+        public void GammaAndVibrantColorsStretchTheVariationsOwnColor()
+        {
+            Bitmap flame;
+            Render("100|100|40000", new[] { "[V43]\ncolor=0|0|100\nweight=1\nparameters=0|0|0|0|0|0\n" }, out flame);
+
+            int maxR = 0, maxG = 0, maxB = 0;
+            for (int y = 0; y < flame.Height; y++)
+            {
+                for (int x = 0; x < flame.Width; x++)
+                {
+                    Color c = flame.GetPixel(x, y);
+                    maxR = Math.Max(maxR, c.R);
+                    maxG = Math.Max(maxG, c.G);
+                    maxB = Math.Max(maxB, c.B);
+                }
+            }
+            Assert.Equal(new[] { 0, 0, 255 }, new[] { maxR, maxG, maxB });
+        }
     }
 }
