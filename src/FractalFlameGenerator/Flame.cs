@@ -12,6 +12,7 @@ namespace FractalfFlameGenerator
         private int _width;
         private int _height;
         private List<Variation> Var=Variations.GetVariations();
+        private double[] _cumulativeProbabilities;
 
         private Bitmap bm;
         private int[] intensityMem;
@@ -235,14 +236,15 @@ namespace FractalfFlameGenerator
                 sum += Var[i].probability;
             }
 
+            _cumulativeProbabilities = new double[Var.Count];
             for (int i = 0; i < Var.Count; i++)
             {
-                Var[i].probability = Var[i].probability / sum;
+                _cumulativeProbabilities[i] = Var[i].probability / sum;
             }
 
             for (int i = 1; i < Var.Count; i++)
             {
-                Var[i].probability += Var[i-1].probability;
+                _cumulativeProbabilities[i] += _cumulativeProbabilities[i-1];
             }
 
 
@@ -263,7 +265,7 @@ namespace FractalfFlameGenerator
                 double f = rnd.NextDouble();
 
                 function = 0;
-                while (Var[function].probability <	f)
+                while (_cumulativeProbabilities[function] <	f)
                 {
                     function++;
                 }
@@ -337,7 +339,7 @@ namespace FractalfFlameGenerator
             logI = 255D / Math.Log(maxI);
             for (int i=0;i<_width*_height;i++)
             {
-                bitmapMem[i * 4 + 3] = (byte)(logI * Math.Log(intensityMem[i]));
+                bitmapMem[i * 4 + 3] = (byte)(intensityMem[i] > 0 ? logI * Math.Log(intensityMem[i]) : 0);
             }
 
 
@@ -382,12 +384,12 @@ namespace FractalfFlameGenerator
             for (int j=0;j<10;j++)
             for (int y=1;y<_height-1;y++)
             {
-                for (int x=1;x<_width-1;x++)
+                for (int x=4;x<(_width-1)*4;x++)
                 {
-                    bitmapMem[y * _width + x] = (byte)((double)(bitmapMem[y * _width + x]) * 0.6 + ((double)(bitmapMem[y * _width + x + 1])) * 0.4);
-                    bitmapMem[y * _width + x] = (byte)((double)(bitmapMem[y * _width + x]) * 0.6 + ((double)(bitmapMem[y * _width + x - 1])) * 0.4);
-                    bitmapMem[y * _width + x] = (byte)((double)(bitmapMem[y * _width + x]) * 0.6 + ((double)(bitmapMem[(y+1) * _width + x])) * 0.4);
-                    bitmapMem[y * _width + x] = (byte)((double)(bitmapMem[y * _width + x]) * 0.6 + ((double)(bitmapMem[(y-1) * _width + x])) * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[y * _width * 4 + x + 4])) * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[y * _width * 4 + x - 4])) * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[(y+1) * _width * 4 + x])) * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[(y-1) * _width * 4 + x])) * 0.4);
                 }
             }
         }
@@ -515,7 +517,7 @@ namespace FractalfFlameGenerator
                                 newR[y * _width + x] += rMem[index] * kern[kernPosX + 3, kernPosY + 3] * intensities[index];
                                 newG[y * _width + x] += gMem[index] * kern[kernPosX + 3, kernPosY + 3] * intensities[index];
                                 newB[y * _width + x] += bMem[index] * kern[kernPosX + 3, kernPosY + 3] * intensities[index];
-                                newA[y * _width + x] += bitmapMem[(y * _width + x) * 4 + 3] * kern[kernPosX + 3, kernPosY + 3]* intensities[index];
+                                newA[y * _width + x] += bitmapMem[index * 4 + 3] * kern[kernPosX + 3, kernPosY + 3]* intensities[index];
                             }
 
                         }

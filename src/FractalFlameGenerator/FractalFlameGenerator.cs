@@ -104,7 +104,7 @@ namespace FractalfFlameGenerator
                     }
                     
                 }
-                bitMem[i*4 +3] = (byte)(maxLogIntensity*Math.Log10(intensityMem[i]));
+                bitMem[i*4 +3] = (byte)(intensityMem[i] > 0 ? maxLogIntensity*Math.Log10(intensityMem[i]) : 0);
             }
 
             Gamma(2.2);
@@ -366,7 +366,7 @@ namespace FractalfFlameGenerator
             scale = 255D / Math.Log10(maxI);
             for (int i = 0; i < width * height; i++)
             {
-                bitMem[i * 4 + 3] = (byte)(scale * Math.Log10(intensityMem[i]));
+                bitMem[i * 4 + 3] = (byte)(intensityMem[i] > 0 ? scale * Math.Log10(intensityMem[i]) : 0);
             }
 
 
@@ -410,12 +410,12 @@ namespace FractalfFlameGenerator
             for (int j = 0; j < 10; j++)
                 for (int y = 1; y < height - 1; y++)
             {
-                for (int x = 1; x < width - 1; x++)
+                for (int x = 4; x < (width - 1) * 4; x++)
                 {
-                    bitMem[y * width + x] = (byte)((double)(bitMem[y * width + x]) * 0.6 + ((double)(bitMem[y * width + x + 1])) * 0.4);
-                    bitMem[y * width + x] = (byte)((double)(bitMem[y * width + x]) * 0.6 + ((double)(bitMem[y * width + x - 1])) * 0.4);
-                    bitMem[y * width + x] = (byte)((double)(bitMem[y * width + x]) * 0.6 + ((double)(bitMem[(y + 1) * width + x])) * 0.4);
-                    bitMem[y * width + x] = (byte)((double)(bitMem[y * width + x]) * 0.6 + ((double)(bitMem[(y - 1) * width + x])) * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[y * width * 4 + x + 4])) * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[y * width * 4 + x - 4])) * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[(y + 1) * width * 4 + x])) * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[(y - 1) * width * 4 + x])) * 0.4);
                 }
             }
         }

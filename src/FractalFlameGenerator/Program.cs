@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace FractalfFlameGenerator
@@ -30,16 +31,16 @@ namespace FractalfFlameGenerator
                 sarr = sr.ReadLine().Split('=')[1].Split('|');
                 fl.SetVariationColor(i, Convert.ToByte(sarr[0]), Convert.ToByte(sarr[1]), Convert.ToByte(sarr[2]));
                 sarr = sr.ReadLine().Split('=');
-                fl.SetProbabilities(i, Convert.ToDouble(sarr[1].Replace(',', '.')));
+                fl.SetProbabilities(i, Convert.ToDouble(sarr[1].Replace(',', '.'), CultureInfo.InvariantCulture));
 
                 sarr = sr.ReadLine().Split('=')[1].Split('|');
                 ParameterSet ps = new ParameterSet();
-                ps.a = Convert.ToDouble(sarr[0].Replace(',', '.'));
-                ps.b = Convert.ToDouble(sarr[1].Replace(',', '.'));
-                ps.c = Convert.ToDouble(sarr[2].Replace(',', '.'));
-                ps.d = Convert.ToDouble(sarr[3].Replace(',', '.'));
-                ps.e = Convert.ToDouble(sarr[4].Replace(',', '.'));
-                ps.f = Convert.ToDouble(sarr[5].Replace(',', '.'));
+                ps.a = Convert.ToDouble(sarr[0].Replace(',', '.'), CultureInfo.InvariantCulture);
+                ps.b = Convert.ToDouble(sarr[1].Replace(',', '.'), CultureInfo.InvariantCulture);
+                ps.c = Convert.ToDouble(sarr[2].Replace(',', '.'), CultureInfo.InvariantCulture);
+                ps.d = Convert.ToDouble(sarr[3].Replace(',', '.'), CultureInfo.InvariantCulture);
+                ps.e = Convert.ToDouble(sarr[4].Replace(',', '.'), CultureInfo.InvariantCulture);
+                ps.f = Convert.ToDouble(sarr[5].Replace(',', '.'), CultureInfo.InvariantCulture);
                 fl.SetVariationParameterSet(i, ps);
 
                 Console.WriteLine(i.ToString("d2") + " -> " + fl.GetProbabilities(i).ToString("0.00"));

@@ -424,7 +424,7 @@ namespace FractalfFlameGenerator
 
         static dPoint V21(dPoint dp, ParameterSet ps)
         {
-            double num = r * ps.c * ps.c % (2 * ps.c * ps.c) - ps.c * ps.c + r * (1 - ps.c * ps.c);
+            double num = (r + ps.c * ps.c) % (2 * ps.c * ps.c) - ps.c * ps.c + r * (1 - ps.c * ps.c);
             return new dPoint() { x = num * Math.Cos(theta), y = num * Math.Sin(theta) };
         }
 
@@ -576,7 +576,7 @@ namespace FractalfFlameGenerator
         {
             double a = 1 + ps.a * dp.x + ps.b * (dp.x * dp.x - dp.y * dp.y);
             double b = ps.a * dp.y + 2 * ps.b * dp.x * dp.y;
-            return new dPoint() { x = 1 / (a * a + b * b) * (dp.x * a + dp.y * b), y = 1 / (a * a + b * b) * (dp.y * a + dp.x * b) };
+            return new dPoint() { x = 1 / (a * a + b * b) * (dp.x * a + dp.y * b), y = 1 / (a * a + b * b) * (dp.y * a - dp.x * b) };
         }
 
         static dPoint V40(dPoint dp, ParameterSet ps)
@@ -586,7 +586,7 @@ namespace FractalfFlameGenerator
 
         static dPoint V41(dPoint dp, ParameterSet ps)
         {
-            return new dPoint() { x = Math.Sin(psi1 * Math.PI * ps.a), y = Math.Sin(phi * Math.PI * ps.a) * Math.Sin(phi * Math.PI * ps.a) / Math.Cos(phi * Math.PI * ps.a) };
+            return new dPoint() { x = Math.Sin(psi1 * Math.PI * ps.a), y = Math.Sin(psi1 * Math.PI * ps.a) * Math.Sin(psi1 * Math.PI * ps.a) / Math.Cos(psi1 * Math.PI * ps.a) };
         }
 
         static dPoint V42(dPoint dp, ParameterSet ps)
