@@ -1,5 +1,3 @@
-using System;
-
 namespace FractalfFlameGenerator
 {
     class Variation
@@ -11,11 +9,9 @@ namespace FractalfFlameGenerator
         private int _blue;
 
         private double _probability;
-        public ParameterSet ps = new Func<ParameterSet>(() => new ParameterSet { })();
+        public ParameterSet ps = new ParameterSet();
         public V VFunction;
-        public delegate dPoint V(
-  dPoint dp, ParameterSet ps
-);
+        public delegate dPoint V(dPoint dp, ParameterSet ps);
 
 
         public int usedVariables
