@@ -308,7 +308,7 @@ namespace FractalfFlameGenerator
                         y = r * Math.Cos(theta - r);
                         break;
                     case 9:
-                        x = theta/3.1415926535897931;
+                        x = theta/Math.PI;
                         y = r - 1;
                         break;
                     case 10:
@@ -316,8 +316,8 @@ namespace FractalfFlameGenerator
                         y = Math.Cos(theta) * Math.Sin(r);
                         break;
                     case 11:
-                        x = Math.Cos(xn*2*3.1415926535897931);
-                        y = Math.Sin(yn*2*3.1415926535897931);
+                        x = Math.Cos(xn*2*Math.PI);
+                        y = Math.Sin(yn*2*Math.PI);
                         break;
 
                 }
