@@ -386,10 +386,10 @@ namespace FractalfFlameGenerator
             {
                 for (int x=4;x<(_width-1)*4;x++)
                 {
-                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[y * _width * 4 + x + 4])) * 0.4);
-                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[y * _width * 4 + x - 4])) * 0.4);
-                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[(y+1) * _width * 4 + x])) * 0.4);
-                    bitmapMem[y * _width * 4 + x] = (byte)((double)(bitmapMem[y * _width * 4 + x]) * 0.6 + ((double)(bitmapMem[(y-1) * _width * 4 + x])) * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)(bitmapMem[y * _width * 4 + x] * 0.6 + bitmapMem[y * _width * 4 + x + 4] * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)(bitmapMem[y * _width * 4 + x] * 0.6 + bitmapMem[y * _width * 4 + x - 4] * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)(bitmapMem[y * _width * 4 + x] * 0.6 + bitmapMem[(y+1) * _width * 4 + x] * 0.4);
+                    bitmapMem[y * _width * 4 + x] = (byte)(bitmapMem[y * _width * 4 + x] * 0.6 + bitmapMem[(y-1) * _width * 4 + x] * 0.4);
                 }
             }
         }
@@ -400,19 +400,19 @@ namespace FractalfFlameGenerator
             double tmpR=0;
             for (int i=0;i<bitmapMem.Length;i+=4)
             {
-                tmpR = (Math.Pow(((float)bitmapMem[i]) / 255D, p));
+                tmpR = Math.Pow(bitmapMem[i] / 255D, p);
                 if (tmpR <=1)
                 {   
                     bitmapMem[i] = (byte)(tmpR*255f);
                 }
 
-                tmpR = (Math.Pow(((float)bitmapMem[i+1]) / 255D, p));
+                tmpR = Math.Pow(bitmapMem[i+1] / 255D, p);
                 if (tmpR <= 1)
                 {   
                     bitmapMem[i+1] = (byte)(tmpR*255f);
                 }
 
-                tmpR = (Math.Pow(((float)bitmapMem[i+2]) / 255D, p));
+                tmpR = Math.Pow(bitmapMem[i+2] / 255D, p);
                 if (tmpR <= 1)
                 {   
                     bitmapMem[i+2] = (byte)(tmpR*255f);
@@ -548,8 +548,8 @@ namespace FractalfFlameGenerator
             {
                 for (int kernPosX = 0; kernPosX < 7; kernPosX++)
                 {
-                    double dfx = (double)(kernPosX) - 3;
-                    double dfy = (double)(kernPosY) - 3;                    
+                    double dfx = kernPosX - 3;
+                    double dfy = kernPosY - 3;                    
                     kern[kernPosX, kernPosY] = (1 / (2*Math.PI*s*s)) * Math.Pow(Math.E, -((dfx*dfx+dfy*dfy) / (2 * s*s)));
                 }
             }
@@ -577,10 +577,10 @@ namespace FractalfFlameGenerator
         {
             for (int i=0;i<_width * _height;i++)
             {
-                bitmapMem[i * 4] = (byte)0;
-                bitmapMem[i * 4 + 1] = (byte)0;
-                bitmapMem[i * 4 + 2] = (byte)0;
-                bitmapMem[i * 4 + 3] = (byte)0;
+                bitmapMem[i * 4] = 0;
+                bitmapMem[i * 4 + 1] = 0;
+                bitmapMem[i * 4 + 2] = 0;
+                bitmapMem[i * 4 + 3] = 0;
                 intensityMem[i] = 0;
 
                 rMem[i] = 0;

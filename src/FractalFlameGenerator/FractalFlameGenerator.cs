@@ -88,7 +88,7 @@ namespace FractalfFlameGenerator
             {
                 for (int j = 0; j < NRFUNCTIONS; j++)
                 {
-                    double ci = (double)(functionIntensity[j * width * height + i]) / ((double)colorSums[i]);
+                    double ci = (double)functionIntensity[j * width * height + i] / colorSums[i];
                     if (colorSums[i] != 0)
                     {
                         bitMem[i * 4] += (byte)(fcolors[j].G *ci);
@@ -412,10 +412,10 @@ namespace FractalfFlameGenerator
             {
                 for (int x = 4; x < (width - 1) * 4; x++)
                 {
-                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[y * width * 4 + x + 4])) * 0.4);
-                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[y * width * 4 + x - 4])) * 0.4);
-                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[(y + 1) * width * 4 + x])) * 0.4);
-                    bitMem[y * width * 4 + x] = (byte)((double)(bitMem[y * width * 4 + x]) * 0.6 + ((double)(bitMem[(y - 1) * width * 4 + x])) * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)(bitMem[y * width * 4 + x] * 0.6 + bitMem[y * width * 4 + x + 4] * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)(bitMem[y * width * 4 + x] * 0.6 + bitMem[y * width * 4 + x - 4] * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)(bitMem[y * width * 4 + x] * 0.6 + bitMem[(y + 1) * width * 4 + x] * 0.4);
+                    bitMem[y * width * 4 + x] = (byte)(bitMem[y * width * 4 + x] * 0.6 + bitMem[(y - 1) * width * 4 + x] * 0.4);
                 }
             }
         }
@@ -426,19 +426,19 @@ namespace FractalfFlameGenerator
             double tmpR = 0;
             for (int i = 0; i < bitMem.Length; i += 4)
             {
-                tmpR = (Math.Pow(((float)bitMem[i]) / 255D, p));
+                tmpR = Math.Pow(bitMem[i] / 255D, p);
                 if (tmpR <= 1)
                 {
                     bitMem[i] = (byte)(tmpR * 255f);
                 }
 
-                tmpR = (Math.Pow(((float)bitMem[i + 1]) / 255D, p));
+                tmpR = Math.Pow(bitMem[i + 1] / 255D, p);
                 if (tmpR <= 1)
                 {
                     bitMem[i + 1] = (byte)(tmpR * 255f);
                 }
 
-                tmpR = (Math.Pow(((float)bitMem[i + 2]) / 255D, p));
+                tmpR = Math.Pow(bitMem[i + 2] / 255D, p);
                 if (tmpR <= 1)
                 {
                     bitMem[i + 2] = (byte)(tmpR * 255f);
