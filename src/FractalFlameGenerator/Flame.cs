@@ -257,7 +257,6 @@ namespace FractalfFlameGenerator
             dPoint dp = new dPoint((rnd.NextDouble()*2)-1, (rnd.NextDouble() * 2) -1);
 
             int function;
-            long nr = 0;
             int flameX;
             int flameY;
             for (long i=0;i<points;i++)

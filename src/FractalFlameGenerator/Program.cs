@@ -12,7 +12,6 @@ namespace FractalfFlameGenerator
             
             int width = 800;
             int height = 600;
-            Random rnd = new Random();
 
             StreamReader sr = new StreamReader("input.ini");
 

@@ -281,8 +281,8 @@ namespace FractalfFlameGenerator
         {
             omega = rnd.NextDouble() < 0.5 ? 0 : Math.PI;
             lambda = rnd.NextDouble() < 0.5 ? -1 : 1;
-            psi1 = rnd.NextDouble(); ;
-            psi2 = rnd.NextDouble(); ;
+            psi1 = rnd.NextDouble();
+            psi2 = rnd.NextDouble();
             r = Math.Sqrt(dp.x * dp.x + dp.y * dp.y);
             r2 = r * r;
             theta = Math.Atan(dp.x / dp.y);
@@ -538,7 +538,7 @@ namespace FractalfFlameGenerator
 
         static dPoint V36(dPoint dp, ParameterSet ps)
         {
-            double rr = rnd.NextDouble() + rnd.NextDouble() + rnd.NextDouble() + rnd.NextDouble() - 2; ;
+            double rr = rnd.NextDouble() + rnd.NextDouble() + rnd.NextDouble() + rnd.NextDouble() - 2;
             double func1 = ps.a * (Math.PI / 2);
             double func2 = ps.b * rr;
             double func3 = phi + func2 * Math.Sin(func1);
