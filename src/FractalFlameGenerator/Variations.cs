@@ -424,8 +424,8 @@ namespace FractalfFlameGenerator
 
         static dPoint V21(dPoint dp, ParameterSet ps)
         {
-            double num = (r + ps.c * ps.c) % (2 * ps.c * ps.c) - ps.c * ps.c + r * (1 - ps.c * ps.c);
-            return new dPoint() { x = num * Math.Cos(theta), y = num * Math.Sin(theta) };
+            double radius = (r + ps.c * ps.c) % (2 * ps.c * ps.c) - ps.c * ps.c + r * (1 - ps.c * ps.c);
+            return new dPoint() { x = radius * Math.Cos(theta), y = radius * Math.Sin(theta) };
         }
 
         static dPoint V22(dPoint dp, ParameterSet ps)
@@ -448,8 +448,8 @@ namespace FractalfFlameGenerator
 
         static dPoint V23(dPoint dp, ParameterSet ps)
         {
-            double vabsinus = r * (ps.b + (ps.a - ps.b) / 2 * (Math.Sin(ps.c * theta) + 1));
-            return new dPoint() { x = vabsinus * Math.Cos(theta), y = vabsinus * Math.Sin(theta) };
+            double radius = r * (ps.b + (ps.a - ps.b) / 2 * (Math.Sin(ps.c * theta) + 1));
+            return new dPoint() { x = radius * Math.Cos(theta), y = radius * Math.Sin(theta) };
         }
         static dPoint V24(dPoint dp, ParameterSet ps)
         {
@@ -459,10 +459,9 @@ namespace FractalfFlameGenerator
         static dPoint V25(dPoint dp, ParameterSet ps)
         {
             double modulo = Math.PI * ps.a * ps.a;
-            double func1 = ps.b;
-            double func2 = theta + func1 - modulo * Math.Truncate(2 * theta * func1 / modulo);
+            double angle = theta + ps.b - modulo * Math.Truncate(2 * theta * ps.b / modulo);
             dPoint dp_ = new dPoint();
-            if (func2 > modulo / 2)
+            if (angle > modulo / 2)
             {
                 dp_.x = r * Math.Sin(theta - modulo / 2);
                 dp_.y = r * Math.Cos(theta - modulo / 2);
@@ -478,8 +477,8 @@ namespace FractalfFlameGenerator
         static dPoint V26(dPoint dp, ParameterSet ps)
         {
             double a = ps.a * ps.a;
-            double func_ = r - 2 * a * Math.Truncate((r + a) / (2 * a)) + r * (1 - a);
-            return new dPoint() { x = func_ * Math.Sin(theta), y = func_ * Math.Cos(theta) };
+            double radius = r - 2 * a * Math.Truncate((r + a) / (2 * a)) + r * (1 - a);
+            return new dPoint() { x = radius * Math.Sin(theta), y = radius * Math.Cos(theta) };
         }
 
         static dPoint V27(dPoint dp, ParameterSet ps)
@@ -509,20 +508,16 @@ namespace FractalfFlameGenerator
 
         static dPoint V32(dPoint dp, ParameterSet ps)
         {
-            double func1 = ps.a;
-            double func2 = ps.b;
-            double func3 = Math.Truncate(Math.Abs(func1) * psi1);
-            double func4 = (phi + 2 * Math.PI * func3) / func1;
-            return new dPoint() { x = Math.Pow(r, func2 / func1) * Math.Cos(func4), y = Math.Pow(r, func2 / func1) * Math.Sin(func4) };
+            double root = Math.Truncate(Math.Abs(ps.a) * psi1);
+            double angle = (phi + 2 * Math.PI * root) / ps.a;
+            return new dPoint() { x = Math.Pow(r, ps.b / ps.a) * Math.Cos(angle), y = Math.Pow(r, ps.b / ps.a) * Math.Sin(angle) };
         }
 
         static dPoint V33(dPoint dp, ParameterSet ps)
         {
-            double func1 = ps.a;
-            double func2 = ps.b;
-            double func3 = Math.Truncate(Math.Abs(func1) * psi1);
-            double func4 = (lambda * phi + 2 * Math.PI * func3) / func1;
-            return new dPoint() { x = Math.Pow(r, func2 / func1) * Math.Cos(func4), y = Math.Pow(r, func2 / func1) * Math.Sin(func4) };
+            double root = Math.Truncate(Math.Abs(ps.a) * psi1);
+            double angle = (lambda * phi + 2 * Math.PI * root) / ps.a;
+            return new dPoint() { x = Math.Pow(r, ps.b / ps.a) * Math.Cos(angle), y = Math.Pow(r, ps.b / ps.a) * Math.Sin(angle) };
         }
 
         static dPoint V34(dPoint dp, ParameterSet ps)
@@ -539,11 +534,11 @@ namespace FractalfFlameGenerator
         static dPoint V36(dPoint dp, ParameterSet ps)
         {
             double rr = rnd.NextDouble() + rnd.NextDouble() + rnd.NextDouble() + rnd.NextDouble() - 2;
-            double func1 = ps.a * (Math.PI / 2);
-            double func2 = ps.b * rr;
-            double func3 = phi + func2 * Math.Sin(func1);
-            double func4 = func2 * Math.Cos(func1) - 1;
-            return new dPoint() { x = 1 / ps.b * (r * Math.Cos(func3) + func4 * dp.x), y = 1 / ps.b * (r * Math.Sin(func3) + func4 * dp.y) };
+            double angle = ps.a * (Math.PI / 2);
+            double blur = ps.b * rr;
+            double spin = phi + blur * Math.Sin(angle);
+            double zoom = blur * Math.Cos(angle) - 1;
+            return new dPoint() { x = 1 / ps.b * (r * Math.Cos(spin) + zoom * dp.x), y = 1 / ps.b * (r * Math.Sin(spin) + zoom * dp.y) };
         }
 
         static dPoint V37(dPoint dp, ParameterSet ps)
@@ -555,20 +550,17 @@ namespace FractalfFlameGenerator
 
         static dPoint V38(dPoint dp, ParameterSet ps)
         {
-            double func1 = ps.a;
-            double func2 = 2 * Math.PI / ps.b;
-            double func3 = ps.c;
-            double func4 = ps.d;
+            double sideAngle = 2 * Math.PI / ps.b;
 
-            double func5 = phi - func2 * Math.Floor(phi / func2);
+            double angleInSide = phi - sideAngle * Math.Floor(phi / sideAngle);
             double result = 0;
-            if (func5 > func2/2)
-                result = func5;
+            if (angleInSide > sideAngle/2)
+                result = angleInSide;
             else
             {
-                result = func5 - func2;
+                result = angleInSide - sideAngle;
             }
-            double s = (func3 * (1 / Math.Cos(result) - 1) + func4) / Math.Pow(r, func1);
+            double s = (ps.c * (1 / Math.Cos(result) - 1) + ps.d) / Math.Pow(r, ps.a);
             return new dPoint() { x = s * dp.x, y = s * dp.y };
         }
 
@@ -601,8 +593,8 @@ namespace FractalfFlameGenerator
 
         static dPoint V44(dPoint dp, ParameterSet ps)
         {
-            double func1 = ps.a * Math.Tan(psi1 * Math.PI * ps.a) / (r * r);
-            return new dPoint() { x = func1 * Math.Cos(dp.x), y = func1 * Math.Sin(dp.y) };
+            double scale = ps.a * Math.Tan(psi1 * Math.PI * ps.a) / (r * r);
+            return new dPoint() { x = scale * Math.Cos(dp.x), y = scale * Math.Sin(dp.y) };
 
         }
         static dPoint V45(dPoint dp, ParameterSet ps)
@@ -617,15 +609,15 @@ namespace FractalfFlameGenerator
 
         static dPoint V47(dPoint dp, ParameterSet ps)
         {
-            double func1 = Math.Log10(Math.Sin(psi1 * r * ps.a) * Math.Sin(psi1 * r * ps.a)) + Math.Cos(psi1 * r * ps.a);
-            return new dPoint() { x = dp.x * func1, y = dp.x * (func1 - Math.PI * Math.Sin(psi1 * r * ps.a))};
+            double factor = Math.Log10(Math.Sin(psi1 * r * ps.a) * Math.Sin(psi1 * r * ps.a)) + Math.Cos(psi1 * r * ps.a);
+            return new dPoint() { x = dp.x * factor, y = dp.x * (factor - Math.PI * Math.Sin(psi1 * r * ps.a))};
         }
 
 
         static dPoint V48(dPoint dp, ParameterSet ps)
         {
-            double func1 = Math.Sqrt(1 / Math.Pow(dp.x * dp.x - dp.y * dp.y, 2));
-            return new dPoint() { x = func1 * dp.x, y = func1 * dp.y};     
+            double scale = Math.Sqrt(1 / Math.Pow(dp.x * dp.x - dp.y * dp.y, 2));
+            return new dPoint() { x = scale * dp.x, y = scale * dp.y};     
         }
 
         static dPoint V49(dPoint dp, ParameterSet ps)
