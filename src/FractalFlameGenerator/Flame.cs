@@ -366,15 +366,15 @@ namespace FractalfFlameGenerator
                 }
             }
 
-            double logR = 255f / maxR;
-            double logG = 255f / maxG;
-            double logB = 255f / maxB;
+            double scaleR = 255f / maxR;
+            double scaleG = 255f / maxG;
+            double scaleB = 255f / maxB;
 
             for (int i=0;i<bitmapMem.Length;i+=4)
             {
-                bitmapMem[i] = (byte)(logR * bitmapMem[i]);
-                bitmapMem[i+1] = (byte)(logG * bitmapMem[i+1]);
-                bitmapMem[i+2] = (byte)(logB * bitmapMem[i+2]);
+                bitmapMem[i] = (byte)(scaleR * bitmapMem[i]);
+                bitmapMem[i+1] = (byte)(scaleG * bitmapMem[i+1]);
+                bitmapMem[i+2] = (byte)(scaleB * bitmapMem[i+2]);
             }
         }
 
@@ -396,25 +396,25 @@ namespace FractalfFlameGenerator
         public void Gamma(double p)
         {
             p = 1 / p;
-            double tmpR=0;
+            double corrected=0;
             for (int i=0;i<bitmapMem.Length;i+=4)
             {
-                tmpR = Math.Pow(bitmapMem[i] / 255D, p);
-                if (tmpR <=1)
+                corrected = Math.Pow(bitmapMem[i] / 255D, p);
+                if (corrected <=1)
                 {   
-                    bitmapMem[i] = (byte)(tmpR*255f);
+                    bitmapMem[i] = (byte)(corrected*255f);
                 }
 
-                tmpR = Math.Pow(bitmapMem[i+1] / 255D, p);
-                if (tmpR <= 1)
+                corrected = Math.Pow(bitmapMem[i+1] / 255D, p);
+                if (corrected <= 1)
                 {   
-                    bitmapMem[i+1] = (byte)(tmpR*255f);
+                    bitmapMem[i+1] = (byte)(corrected*255f);
                 }
 
-                tmpR = Math.Pow(bitmapMem[i+2] / 255D, p);
-                if (tmpR <= 1)
+                corrected = Math.Pow(bitmapMem[i+2] / 255D, p);
+                if (corrected <= 1)
                 {   
-                    bitmapMem[i+2] = (byte)(tmpR*255f);
+                    bitmapMem[i+2] = (byte)(corrected*255f);
                 }
 
             }
@@ -460,8 +460,8 @@ namespace FractalfFlameGenerator
                             int iy = y + kernPosY;
                             int ix = x + kernPosX;
                             int index = (iy * _width) + ix;
-                            bool isincast = ix >= 0 && ix < _width && iy >= 0 && iy < _height;
-                            if (isincast)
+                            bool isInside = ix >= 0 && ix < _width && iy >= 0 && iy < _height;
+                            if (isInside)
                             {
                                 intensities[y * _width + x] += bitmapMem[index * 4 + 3];
                             }
@@ -510,8 +510,8 @@ namespace FractalfFlameGenerator
                             int ix = x + kernPosX;
                             int iy = y + kernPosY;
                             int index = (iy * _width) + ix;
-                            bool isincast = ix >= 0 && ix < _width && iy >= 0 && iy < _height;
-                            if (isincast)
+                            bool isInside = ix >= 0 && ix < _width && iy >= 0 && iy < _height;
+                            if (isInside)
                             {
                                 newR[y * _width + x] += rMem[index] * kern[kernPosX + 3, kernPosY + 3] * intensities[index];
                                 newG[y * _width + x] += gMem[index] * kern[kernPosX + 3, kernPosY + 3] * intensities[index];

@@ -393,15 +393,15 @@ namespace FractalfFlameGenerator
                 }
             }
 
-            double logR = 255f / maxR;
-            double logG = 255f / maxG;
-            double logB = 255f / maxB;
+            double scaleR = 255f / maxR;
+            double scaleG = 255f / maxG;
+            double scaleB = 255f / maxB;
 
             for (int i = 0; i < bitMem.Length; i += 4)
             {
-                bitMem[i] = (byte)(logR * bitMem[i]);
-                bitMem[i + 1] = (byte)(logG * bitMem[i + 1]);
-                bitMem[i + 2] = (byte)(logB * bitMem[i + 2]);
+                bitMem[i] = (byte)(scaleR * bitMem[i]);
+                bitMem[i + 1] = (byte)(scaleG * bitMem[i + 1]);
+                bitMem[i + 2] = (byte)(scaleB * bitMem[i + 2]);
             }
         }
 
@@ -423,25 +423,25 @@ namespace FractalfFlameGenerator
         public void Gamma(double p)
         {
             p = 1 / p;
-            double tmpR = 0;
+            double corrected = 0;
             for (int i = 0; i < bitMem.Length; i += 4)
             {
-                tmpR = Math.Pow(bitMem[i] / 255D, p);
-                if (tmpR <= 1)
+                corrected = Math.Pow(bitMem[i] / 255D, p);
+                if (corrected <= 1)
                 {
-                    bitMem[i] = (byte)(tmpR * 255f);
+                    bitMem[i] = (byte)(corrected * 255f);
                 }
 
-                tmpR = Math.Pow(bitMem[i + 1] / 255D, p);
-                if (tmpR <= 1)
+                corrected = Math.Pow(bitMem[i + 1] / 255D, p);
+                if (corrected <= 1)
                 {
-                    bitMem[i + 1] = (byte)(tmpR * 255f);
+                    bitMem[i + 1] = (byte)(corrected * 255f);
                 }
 
-                tmpR = Math.Pow(bitMem[i + 2] / 255D, p);
-                if (tmpR <= 1)
+                corrected = Math.Pow(bitMem[i + 2] / 255D, p);
+                if (corrected <= 1)
                 {
-                    bitMem[i + 2] = (byte)(tmpR * 255f);
+                    bitMem[i + 2] = (byte)(corrected * 255f);
                 }
 
             }
